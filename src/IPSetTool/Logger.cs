@@ -159,7 +159,7 @@ namespace IPSetTool
             
             if (!_initialized)
             {
-                Initialize();
+                Initialize(null, _minimumLogLevel);
             }
             
             try

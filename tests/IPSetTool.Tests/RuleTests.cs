@@ -94,5 +94,30 @@ namespace IPSetTool.Tests
                 Logger.Initialize(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ip_debug.log"), Logger.LogLevel.Info);
             }
         }
+
+        [Fact]
+        public void LoggerKeepsAMinimumLevelSetBeforeItsFirstLine()
+        {
+            // a domain of its own, where Logger has not been initialized yet
+            AppDomain domain = AppDomain.CreateDomain("log", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("path", path);
+                domain.DoCallBack(LogDebugLinesWithoutInitialize);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+            Assert.Contains("[DEBUG] a second debug line", File.ReadAllText(path));
+        }
+
+        private static void LogDebugLinesWithoutInitialize()
+        {
+            Logger.LogFilePath = (string)AppDomain.CurrentDomain.GetData("path");
+            Logger.MinimumLogLevel = Logger.LogLevel.Debug;
+            Logger.Debug("a first debug line");
+            Logger.Debug("a second debug line");
+        }
     }
 }
