@@ -1057,7 +1057,17 @@ namespace IPSetTool
                 AdapterName = selectedAdapter.Description  // Store selected adapter name
             };
             
-            configManager.AddConfiguration(configName, config);
+            try
+            {
+                configManager.AddConfiguration(configName, config);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Failed to save configuration: {ex.Message}", "Error", 
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                UpdateStatus("Error saving configuration");
+                return;
+            }
             UpdateSavedConfigsList();
             
             MessageBox.Show($"Configuration '{configName}' saved successfully.", "Success", 

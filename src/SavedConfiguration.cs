@@ -27,6 +27,7 @@ namespace IPSetTool
     {
         private string configFilePath;
         private Dictionary<string, SavedConfiguration> configurations;
+        private Exception loadError;
 
         public Dictionary<string, SavedConfiguration> Configurations => configurations;
 
@@ -41,6 +42,7 @@ namespace IPSetTool
         {
             try
             {
+                loadError = null;
                 if (File.Exists(configFilePath))
                 {
                     string json = File.ReadAllText(configFilePath);
@@ -51,9 +53,10 @@ namespace IPSetTool
                     configurations = new Dictionary<string, SavedConfiguration>();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 configurations = new Dictionary<string, SavedConfiguration>();
+                loadError = ex;
             }
         }
 
@@ -61,6 +64,9 @@ namespace IPSetTool
         {
             try
             {
+                // Never write over a file whose configurations could not be read
+                if (loadError != null)
+                    throw new IOException($"Could not read {configFilePath}: {loadError.Message}", loadError);
                 string json = JsonConvert.SerializeObject(configurations, Formatting.Indented);
                 File.WriteAllText(configFilePath, json);
             }

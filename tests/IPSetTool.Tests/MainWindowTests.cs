@@ -179,6 +179,16 @@ namespace IPSetTool.Tests
         }
 
         [Fact]
+        public void SaveCurrentWritesNotOverAFileItCouldNotRead()
+        {
+            File.WriteAllText(ConfigPath, "{ \"home\": ");
+            Open();
+
+            Assert.Equal(new[] { "Save Configuration", "Error" }, Press("Save Current", "office|OK", "OK"));
+            Assert.Equal("{ \"home\": ", File.ReadAllText(ConfigPath));
+        }
+
+        [Fact]
         public void SelectingAConfigurationNamesItInTheStatus()
         {
             Save("home", true, "");
