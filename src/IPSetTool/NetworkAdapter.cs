@@ -100,6 +100,8 @@ namespace IPSetTool
             {
                 var result = adapter.InvokeMethod("EnableDHCP", null, null);
                 int ret = Convert.ToInt32(result["ReturnValue"]);
+                if (ret == 1) // Success, reboot required
+                    ret = 0;
 
                 if (ret == 0) // Success
                 {
@@ -223,6 +225,8 @@ namespace IPSetTool
                     result = Convert.ToUInt32(output["ReturnValue"]);
                     Logger.Debug($"EnableStatic WMI method returned: {result}");
                     Logger.Debug($"Return value meaning: {GetErrorMessage(result)}");
+                    if (result == 1) // Success, reboot required
+                        result = 0;
                 }
                 catch (Exception ex)
                 {
@@ -302,6 +306,8 @@ namespace IPSetTool
 
                 var result = adapter.InvokeMethod("SetGateways", inParams, null);
                 int returnCode = Convert.ToInt32(result["ReturnValue"]);
+                if (returnCode == 1) // Success, reboot required
+                    returnCode = 0;
 
                 if (returnCode == 0) // Success
                 {
@@ -351,6 +357,8 @@ namespace IPSetTool
 
                 var result = adapter.InvokeMethod("SetDNSServerSearchOrder", inParams, null);
                 int returnCode = Convert.ToInt32(result["ReturnValue"]);
+                if (returnCode == 1) // Success, reboot required
+                    returnCode = 0;
 
                 if (returnCode == 0) // Success
                 {
@@ -454,7 +462,7 @@ namespace IPSetTool
                 case 0:
                     return "Success";
                 case 1:
-                    return "Access denied";
+                    return "Successful completion, reboot required";
                 case 2:
                     return "Invalid parameter";
                 case 3:

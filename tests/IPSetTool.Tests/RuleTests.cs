@@ -64,6 +64,12 @@ namespace IPSetTool.Tests
         }
 
         [Fact]
+        public void WmiReturnValueOneIsASuccessThatNeedsAReboot()
+        {
+            Assert.Equal("Successful completion, reboot required", NetworkAdapter.GetErrorMessage(1));
+        }
+
+        [Fact]
         public void SetDNSServersSetsTheSearchOrder()
         {
             NetworkAdapter adapter = FirstAdapter();
