@@ -510,7 +510,7 @@ namespace IPSetTool
                 case 24:
                     return "Out of memory";
                 default:
-                    if ((returnCode == 0x80004005 || returnCode == 2147500037))
+                    if (returnCode == 0x80004005)
                         return "Access denied (0x80004005)";
                     return $"Unknown error code: {returnCode}";
             }
