@@ -889,9 +889,7 @@ namespace IPSetTool
                 Logger.Log("IP value type: " + ipAddress.GetType().FullName);
                 Logger.Log("Subnet value type: " + subnetMask.GetType().FullName);
                 
-                // Explicitly set IP variable to exactly what user entered
-                string explicitIP = ipAddress;
-                Logger.Log($"IPSetToolForm - IP address before EnableStatic: {explicitIP}");
+                Logger.Log($"IPSetToolForm - IP address before EnableStatic: {ipAddress}");
                 Logger.Log($"Adapter object hash code: {selectedAdapter.GetHashCode()}");
                 
                 int result = selectedAdapter.EnableStatic(ipAddress, subnetMask);
