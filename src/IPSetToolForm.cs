@@ -969,9 +969,8 @@ namespace IPSetTool
                     
                     if (selectedIndex >= 0)
                     {
-                        ListBox adapterListBox2 = this.Controls.Find("adapterListBox", true).FirstOrDefault() as ListBox;
-                        if (adapterListBox2 != null && selectedIndex < adapterListBox2.Items.Count)
-                            adapterListBox2.SelectedIndex = selectedIndex;
+                        if (adapterListBox != null && selectedIndex < adapterListBox.Items.Count)
+                            adapterListBox.SelectedIndex = selectedIndex;
                     }
                 }
                 else
@@ -1291,9 +1290,8 @@ namespace IPSetTool
                 
                 if (selectedIndex >= 0)
                 {
-                    ListBox adapterListBox2 = this.Controls.Find("adapterListBox", true).FirstOrDefault() as ListBox;
-                    if (adapterListBox2 != null && selectedIndex < adapterListBox2.Items.Count)
-                        adapterListBox2.SelectedIndex = selectedIndex;
+                    if (adapterListBox != null && selectedIndex < adapterListBox.Items.Count)
+                        adapterListBox.SelectedIndex = selectedIndex;
                 }
             }
             catch (Exception ex)
