@@ -38,12 +38,12 @@ namespace IPSetTool
             this.StartPosition = FormStartPosition.CenterScreen;
             this.WindowState = FormWindowState.Normal; // Start in normal window state
             
-            // Create a main panel with better spacing for >2 rows
+            // Create a main panel
             TableLayoutPanel mainPanel = new TableLayoutPanel
             {
                 Dock = DockStyle.Fill,
                 Padding = new Padding(5),
-                RowCount = 6, // Add one for the stay on top checkbox
+                RowCount = 6,
                 ColumnCount = 1,
                 CellBorderStyle = TableLayoutPanelCellBorderStyle.None
             };
@@ -256,7 +256,7 @@ namespace IPSetTool
             
             ipConfigGroup.Controls.Add(ipPanel);
             
-            // Saved Configurations section - with more space
+            // Saved Configurations section
             GroupBox savedConfigsGroup = new GroupBox
             {
                 Text = "Saved Configurations",
@@ -583,7 +583,6 @@ namespace IPSetTool
             
             savedConfigsListBox.Items.Clear();
             
-            // Important: Iterate through the Configurations dictionary directly
             foreach (var kvp in configManager.Configurations)
             {
                 string displayText = kvp.Key;
@@ -1164,7 +1163,7 @@ namespace IPSetTool
             ApplySelectedConfiguration(configName, config);
         }
         
-        // Extract the apply logic into a separate method that can be called from multiple places
+        // Apply a saved configuration to the selected adapter
         private void ApplySelectedConfiguration(string configName, SavedConfiguration config)
         {
             if (selectedAdapter == null)

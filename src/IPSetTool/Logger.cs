@@ -7,7 +7,7 @@ using System.Text;
 namespace IPSetTool
 {
     /// <summary>
-    /// Provides enhanced logging capabilities for the IP Set Tool application
+    /// Provides logging for the IP Set Tool application
     /// </summary>
     public static class Logger
     {
@@ -99,10 +99,10 @@ namespace IPSetTool
             }
         }
         
-        #region Legacy Methods
+        #region Level Shortcuts
         
         /// <summary>
-        /// Basic logging method (for backward compatibility)
+        /// Log an info message
         /// </summary>
         public static void Log(string message)
         {
@@ -144,7 +144,7 @@ namespace IPSetTool
         
         #endregion
         
-        #region Enhanced Logging Methods
+        #region Logging
         
         /// <summary>
         /// Log a message with a specific log level
